@@ -26,8 +26,8 @@ public static class Pathfinding
             for (int j = 0; j < MapWidth; j++)
             {
                 walkableTiles[i, j] = true;
-                // Paved tiles get a cost of 1 against the default of 10. GetPathTo only ever adds
-                // 1 per step, so these costs do not affect its routes.
+                // Paved tiles get a cost of 1 against the default of 10. GetPathTo charges a step onto
+                // a tile its cost, unless the caller ignores the preference.
                 walkableTileDeterrent[i, j] = 10; // make this higher so humans prefer to walk on already paved tiles
             }
         }
@@ -138,12 +138,11 @@ public static class Pathfinding
             // Getting this node's neighbors
             List<Vector2> neighbors = GetMyNeighbors(current);
 
-            // Setting the value of each neighbor
-            float value = Grid[(int)current.x, (int)current.y] + 1;
-
             // Updating the grid values around this node
             foreach (Vector2 n in neighbors)
             {
+                // Setting the value of each neighbor: a step costs the tile's deterrent, or 1 when ignoring the preference
+                float value = Grid[(int)current.x, (int)current.y] + (ignorePreference ? 1 : walkableTileDeterrent[(int)n.x, (int)n.y]);
                 // Neighbours whose cost drops are queued again if they are not already waiting.
                 // List.Contains makes each check linear.
                 if (Grid[(int)n.x, (int)n.y] > value)
