@@ -201,6 +201,7 @@ public class MusicManager : MonoBehaviour
         inTransition = false;
         sources[0].Stop();
         sources[1].Stop();
+        currentEntry = songs[name];
         sources[currentSource].clip = songs[name].Song;
         sources[currentSource].volume = songs[name].Volume * MasterVolume;
         sources[currentSource].Play();
