@@ -39,7 +39,7 @@ namespace UnityEngine
     }
 
     /// <summary>Stops by itself once a clip that does not loop has played its length.</summary>
-    public class AudioSource : Behaviour
+    public class AudioSource : Component
     {
         public AudioClip clip;
         public float volume = 1;

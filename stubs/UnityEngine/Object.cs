@@ -156,13 +156,9 @@ namespace UnityEngine
         internal override bool Gone { get { return destroyed || gameObject.Gone; } }
     }
 
-    public class Behaviour : Component
+    public class MonoBehaviour : Component
     {
         public bool enabled = true;
-    }
-
-    public class MonoBehaviour : Behaviour
-    {
     }
 
     /// <summary>Positions only: no rotation or scale. A child keeps its offset from its parent.</summary>
