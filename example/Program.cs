@@ -114,7 +114,7 @@ public static class Program
     }
 
     /// <summary>The animation that an object's SpriteAnimator shows, or "-" before it has started.</summary>
-    static string Animation(GameObject body)
+    public static string Animation(GameObject body)
     {
         try
         {

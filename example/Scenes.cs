@@ -51,11 +51,11 @@ public static class Scenes
         Managers();
 
         GameObject human = Body(Host.Prefab("Human"), "Human", 2);
-        human.AddComponent<ParticleSystem>();
+        var humanParticles = human.AddComponent<ParticleSystem>();
         GameObject humanHat = Hat(human, "1", "2", "3", "4", "5", "6");
         var humanScript = human.AddComponent<HumanControlScript>();
         humanScript.Hat = humanHat;
-        humanScript.controlParticles = human.GetComponent<ParticleSystem>();
+        humanScript.controlParticles = humanParticles;
         world.humanPrefab = human;
         world.policePrefab = Body(Host.Prefab("Police"), "Police", 2);
         world.policePrefab.AddComponent<PoliceControlScript>();

@@ -47,17 +47,15 @@ public class SceneTests : EngineTest
         return human;
     }
 
-    static string Animation(GameObject body) { return body.GetComponent<SpriteAnimator>().GetCurrentAnimation(); }
-
     [Fact]
     public void HowardWalksWithTheAxesAndKeepsFacingWhenHeStops()
     {
         Program.Command("move -1 0 1");
         Assert.Equal(10, howard.transform.position.x, 1);
-        Assert.Equal("Left", Animation(howard.gameObject));
+        Assert.Equal("Left", Program.Animation(howard.gameObject));
         Program.Command("wait 0.02");
-        Assert.Equal("LeftIdle", Animation(howard.gameObject));
-        Assert.Equal("ShadesLeftIdle", Animation(howard.Hat));
+        Assert.Equal("LeftIdle", Program.Animation(howard.gameObject));
+        Assert.Equal("ShadesLeftIdle", Program.Animation(howard.Hat));
     }
 
     [Fact]
@@ -96,12 +94,12 @@ public class SceneTests : EngineTest
     {
         world.playerSearchState = WorldController.SearchState.Hunted;
         Program.Command("key E");
-        Assert.Equal("ShadesIdle", Animation(howard.Hat));
+        Assert.Equal("ShadesIdle", Program.Animation(howard.Hat));
         Assert.Equal(WorldController.SearchState.Hunted, world.playerSearchState);
 
         howard.transform.position = new Vector3(19, 8);
         Program.Command("key E");
-        Assert.Equal("RossIdle", Animation(howard.Hat));
+        Assert.Equal("RossIdle", Program.Animation(howard.Hat));
         Assert.Equal(WorldController.SearchState.Spotted, world.playerSearchState);
     }
 
