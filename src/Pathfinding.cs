@@ -36,9 +36,7 @@ public static class Pathfinding
         for (int i = 0; i < blocks.Length; i++)
         {
             Vector2 block = new Vector2(Mathf.Round(blocks[i].transform.position.x), Mathf.Round(blocks[i].transform.position.y));
-            // Tiles at index 0 on either axis are skipped by the > 0 test, so obstacles there are
-            // never marked.
-            if (block.x > 0 && block.x < MapWidth && block.y > 0 && block.y < MapWidth)
+            if (block.x >= 0 && block.x < MapWidth && block.y >= 0 && block.y < MapWidth)
                 walkableTiles[(int)block.x, (int)block.y] = false;
         }
 
@@ -46,7 +44,7 @@ public static class Pathfinding
         for (int i = 0; i < paved.Length; i++)
         {
             Vector2 pavedTile = new Vector2(Mathf.Round(paved[i].transform.position.x), Mathf.Round(paved[i].transform.position.y));
-            if (pavedTile.x > 0 && pavedTile.x < MapWidth && pavedTile.y > 0 && pavedTile.y < MapWidth)
+            if (pavedTile.x >= 0 && pavedTile.x < MapWidth && pavedTile.y >= 0 && pavedTile.y < MapWidth)
                 walkableTileDeterrent[(int)pavedTile.x, (int)pavedTile.y] = 1;
         }
     }
@@ -100,8 +98,7 @@ public static class Pathfinding
 
     /// <summary>
     /// The search floods outward from Destination, then steps from Start down to lower values. It
-    /// returns null when the start and destination are the same, and loops forever if Start cannot
-    /// be reached. An empty list on the walk loop leads to an exception.
+    /// returns null when the start and destination are the same, or when Start cannot be reached.
     /// </summary>
     public static Vector2[] GetPathTo(Vector2 Destination, Vector2 Start, bool ignorePreference = false, int loopMax = 200)
     {
@@ -131,6 +128,7 @@ public static class Pathfinding
         // Flooding the grid with values
         while (!list.Contains(Start))
         {
+            if (list.Count == 0) return null; // Start cannot be reached
             // Taking current position and removing it from list
             Vector2 current = list[0];
             list.RemoveAt(0);
@@ -160,34 +158,30 @@ public static class Pathfinding
         loopMax += penalties;
         int i1 = 0;
 
-        /// I think this for loop was updated incorrectly from using ints to floats to compare values
-        /// but I want to preserve the buggy behavior since I kind of like it.
         for (i1 = 0; i1 < loopMax; i1++)
         {
             int newx = gridx, newy = gridy;
             float min = Grid[gridx, gridy];
-            // Zero is excluded as a target, so the walk never steps onto the destination cell.
-            // Because the loop ends when it reaches destx and desty, paths usually stop one tile
-            // short, and on a plateau it stays in place and repeats points.
-            if (gridx < MapWidth - 1 && Grid[gridx + 1, gridy] != 0 && Grid[gridx + 1, gridy] < min)
+            // Each step goes to the lowest neighbour, ending on the destination cell, whose value is zero.
+            if (gridx < MapWidth - 1 && Grid[gridx + 1, gridy] < min)
             {
                 min = Grid[gridx + 1, gridy];
                 newx = gridx + 1;
                 newy = gridy;
             }
-            if (gridx > 0 && Grid[gridx - 1, gridy] != 0 && Grid[gridx - 1, gridy] < min)
+            if (gridx > 0 && Grid[gridx - 1, gridy] < min)
             {
                 min = Grid[gridx - 1, gridy];
                 newx = gridx - 1;
                 newy = gridy;
             }
-            if (gridy < MapWidth - 1 && Grid[gridx, gridy + 1] != 0 && Grid[gridx, gridy + 1] < min)
+            if (gridy < MapWidth - 1 && Grid[gridx, gridy + 1] < min)
             {
                 min = Grid[gridx, gridy + 1];
                 newx = gridx;
                 newy = gridy + 1;
             }
-            if (gridy > 0 && Grid[gridx, gridy - 1] != 0 && Grid[gridx, gridy - 1] < min)
+            if (gridy > 0 && Grid[gridx, gridy - 1] < min)
             {
                 min = Grid[gridx, gridy - 1];
                 newx = gridx;

@@ -33,7 +33,7 @@ public class PathfindingTests : EngineTest
     }
 
     [Fact]
-    public void PathGoesRoundObstaclesOnWalkableTilesAndIsNullToItself()
+    public void PathGoesRoundObstaclesToTheDestinationAndIsNullToItselfOrFromAWall()
     {
         var wall = new[] { (5, 3), (5, 4), (5, 5), (5, 6), (5, 7) };
         Tiles("Obstacle", wall);
@@ -48,8 +48,9 @@ public class PathfindingTests : EngineTest
             Assert.True((step - previous).magnitude <= 1);
             previous = step;
         }
-        Assert.Equal(1, (path.Last() - new Vector2(7, 5)).magnitude);
+        Assert.Equal(new Vector2(7, 5), path.Last());
         Assert.Null(Pathfinding.GetPathTo(new Vector2(3, 5), new Vector2(3, 5)));
+        Assert.Null(Pathfinding.GetPathTo(new Vector2(7, 5), new Vector2(5, 5)));
     }
 
     [Fact]
