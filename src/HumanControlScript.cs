@@ -115,10 +115,8 @@ public class HumanControlScript : MonoBehaviour
         Vector2 thisPos = WorldController.GetTilePosition(transform.position);
         Vector2 howPos = WorldController.GetTilePosition(howardControlScript.transform.position);
 
-        // The ray starts at the rounded tile position but aims from the exact position, so the
-        // start can sit slightly off the human. If the ray first hits the human's own collider, it
-        // cannot see past it.
-        RaycastHit2D hit = Physics2D.Raycast(thisPos, 
+        // The ray starts at the human's exact position, the point its direction is aimed from.
+        RaycastHit2D hit = Physics2D.Raycast(new Vector2(transform.position.x, transform.position.y), 
             (new Vector2(howardControlScript.transform.position.x, howardControlScript.transform.position.y) -
              new Vector2(transform.position.x, transform.position.y)).normalized, viewDist);
         canSeeHoward = hit.transform != null && hit.transform.gameObject.tag == "Alien";

@@ -32,9 +32,8 @@ public class PoliceControlScript : MonoBehaviour {
     bool canSeeHoward = false;
     Vector2 copTile = WorldController.GetTilePosition (transform.position);
     Vector2 target = WorldController.GetTilePosition (howardControlScript.transform.position);
-    // The ray starts at the cop's rounded tile position but aims along the exact cop-to-alien
-    // offset, so it can start up to half a tile away from the cop's true position.
-    RaycastHit2D hit = Physics2D.Raycast (copTile, (new Vector2(howardControlScript.transform.position.x, howardControlScript.transform.position.y) - new Vector2(transform.position.x, transform.position.y)).normalized, viewDist);
+    // The ray starts at the cop's exact position and aims along the exact cop-to-alien offset.
+    RaycastHit2D hit = Physics2D.Raycast (new Vector2 (transform.position.x, transform.position.y), (new Vector2(howardControlScript.transform.position.x, howardControlScript.transform.position.y) - new Vector2(transform.position.x, transform.position.y)).normalized, viewDist);
     // Sight only counts when the first collider hit is tagged "Alien"; any collider in between
     // blocks it, and nothing within viewDist leaves hit.transform null.
     if (hit.transform != null && hit.transform.gameObject.tag == "Alien") {
