@@ -260,13 +260,6 @@ public class HumanControlScript : MonoBehaviour
             animator.StartAnimation(animToPlay, true);
             hatAnimator.StartAnimation(currentHat + animToPlay, true);
         }
-
-        // Paralysis therefore counts down here as well as at the earlier decrement, so an
-        // uncarried human can lose twice the frame time in one frame.
-        if (paralysisTime > 0)
-        { 
-            paralysisTime -= Time.deltaTime;
-        }
     }
 
     #region pathingStuff
