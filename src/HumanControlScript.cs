@@ -75,6 +75,11 @@ public class HumanControlScript : MonoBehaviour
     private HowardControlScript howardControlScript;
     private float seenTime;
     private bool pathRequested;
+    /// <summary>
+    /// The path the search thread found, waiting for Update to take it up
+    /// </summary>
+    private Vector2[] requestedPath;
+    private volatile bool pathReady;
     #endregion
 
     #region Custom Properties
@@ -139,13 +144,20 @@ public class HumanControlScript : MonoBehaviour
         Vector2 moveDir = Vector2.zero;
         if (paralysisTime <= 0)
         {
-            // Pathing only runs while the human is not paralysed. A null path means nothing has
-            // been computed yet or the old path is used up.
+            // Pathing only runs while the human is not paralysed. A path the search thread has
+            // finished is taken up here and walked from its first point. A null path means nothing
+            // has been computed yet or the old path is used up.
+            if (pathReady)
+            {
+                currentPath = requestedPath;
+                currentPathIndex = 0;
+                pathRequested = pathReady = false;
+            }
             if (currentPath != null)
             {
                 repathTimer += Time.deltaTime;
-                // With the default 20 s delay, the path is dropped and requested again. The early
-                // return skips movement and animation for this frame.
+                // With the default 20 s delay, a new path is requested, and the old one is walked
+                // until it arrives. The early return skips movement and animation for this frame.
                 if (repathTimer > repathDelay)
                 {
                     repathTimer = 0;
@@ -282,15 +294,15 @@ public class HumanControlScript : MonoBehaviour
     }
 
     /// <summary>
-    /// This runs off the main thread, and the result lands in currentPath whenever the search
-    /// finishes.
+    /// This runs off the main thread, and the result waits in requestedPath until Update takes it
+    /// up.
     /// </summary>
     private void StartPathThread(Vector2 start, Vector2 dest, bool ignorePreference, int maxLoops)
     {
         // The arguments stay in GetPathTo's order, destination first, so the returned steps run
         // from this human's tile toward the target.
-        currentPath = Pathfinding.GetPathTo(start, dest, ignorePreference, maxLoops);
-        pathRequested = false;
+        requestedPath = Pathfinding.GetPathTo(start, dest, ignorePreference, maxLoops);
+        pathReady = true;
     }
 
     /// <summary>
@@ -310,7 +322,6 @@ public class HumanControlScript : MonoBehaviour
             RequestPath(
                 WorldController.GetTilePosition(target.position),
                 WorldController.GetTilePosition(transform.position), false, 200);
-            currentPathIndex = 0;
 
             if (currentPath == null)
             {
@@ -344,7 +355,6 @@ public class HumanControlScript : MonoBehaviour
                 WorldController.GetTilePosition(transform.position).y,
                 WorldController.GetTilePosition(target.position).x,
                 WorldController.GetTilePosition(target.position).y);
-            currentPathIndex = 0;
             if (currentPath == null)
             {
                 Debug.Log("Null Path");
@@ -365,7 +375,6 @@ public class HumanControlScript : MonoBehaviour
             RequestPath(
                 WorldController.GetTilePosition(target.position),
                 WorldController.GetTilePosition(transform.position), false, 200);
-            currentPathIndex = 0;
 
             if (currentPath == null)
             {

@@ -14,6 +14,9 @@ public class PoliceControlScript : MonoBehaviour {
   private HowardControlScript howardControlScript;
   public float pathThreshold = .1f;
   private bool pathRequested = false;
+  // The path the search thread found, waiting for Update to take it up.
+  private Vector2[] requestedPath;
+  private volatile bool pathReady = false;
 
   private void Start () {
     physicsComponent = gameObject.GetComponent<Rigidbody2D> ();
@@ -51,6 +54,12 @@ public class PoliceControlScript : MonoBehaviour {
     if (timeSinceLastPath > repathDelay) {
       timeSinceLastPath = 0;
       GetNewPath ();
+    }
+    // A path the search thread has finished is taken up here and walked from its first point.
+    if (pathReady) {
+      currentPath = requestedPath;
+      currentPathIndex = 0;
+      pathRequested = pathReady = false;
     }
     if (currentPath != null && currentPath.Length > 0) {
       Vector2 pathError = new Vector2 (0, 0);
@@ -140,7 +149,7 @@ public class PoliceControlScript : MonoBehaviour {
 
   /// <summary>
   /// Pathfinding runs on a background thread. Only one request per cop is in flight, and the result
-  /// lands in currentPath whenever the thread finishes.
+  /// waits in requestedPath until Update takes it up.
   /// </summary>
   private void RequestPath(Vector2 start, Vector2 dest, bool ignorePreference = false, int maxLoops = 200) {
     if (pathRequested) {
@@ -156,9 +165,9 @@ public class PoliceControlScript : MonoBehaviour {
   }
 
   void StartPathThread(Vector2 start, Vector2 dest, bool ignorePreference, int maxLoops) {
-    // Written from the worker thread; Update reads currentPath without locking.
-    currentPath = Pathfinding.GetPathTo (start, dest, ignorePreference, maxLoops);
-    pathRequested = false;
+    // Written from the worker thread; Update takes it up once pathReady is set.
+    requestedPath = Pathfinding.GetPathTo (start, dest, ignorePreference, maxLoops);
+    pathReady = true;
   }
 
   void GetNewPath() {
@@ -169,7 +178,6 @@ public class PoliceControlScript : MonoBehaviour {
       var alienTransform = howardControlScript.transform;
       // Paths are requested from the target to the cop, the reverse of the travel direction.
       RequestPath (WorldController.GetTilePosition (alienTransform.position), WorldController.GetTilePosition(transform.position), true);
-      currentPathIndex = 0;
       // RequestPath only starts the thread, so currentPath here still holds the previous result or
       // null.
       if (currentPath == null) {
@@ -179,7 +187,6 @@ public class PoliceControlScript : MonoBehaviour {
       }
     } else if (WorldController.Instance.playerSearchState == WorldController.SearchState.Spotted) {
       RequestPath (WorldController.Instance.lastSighting, WorldController.GetTilePosition (transform.position), true);
-      currentPathIndex = 0;
       if (currentPath == null) {
         Debug.Log ("Null Path");
         Debug.Log (WorldController.Instance.lastSighting);
@@ -195,7 +202,6 @@ public class PoliceControlScript : MonoBehaviour {
         Debug.Log ("looking for path among " + LocationList.childCount + "Locations");
       }
       RequestPath (WorldController.GetTilePosition (randomLocation.position), WorldController.GetTilePosition (transform.position));
-      currentPathIndex = 0;
       if (currentPath == null) {
         Debug.Log ("Null Path");
         Debug.Log (randomLocation.position);

@@ -174,6 +174,28 @@ public class SceneTests : EngineTest
     }
 
     [Fact]
+    public void HumansAndCopsWalkANewPathFromItsStartWhenItArrives()
+    {
+        Transform locations = GameObject.Find("Locations").transform;
+        for (int i = 0; i < locations.childCount; i++) locations.GetChild(i).position = new Vector3(30, 14);
+        HumanControlScript human = Human(5, 14, 2);
+        world.copDayDemand = 1;
+        var cop = Object.Instantiate(world.policePrefab, new Vector3(5, 14), Quaternion.identity).GetComponent<PoliceControlScript>();
+        var walkers = new MonoBehaviour[] { human, cop };
+        Assert.True(RunUntil(() => walkers.All(walker => walker.transform.position.x > 8), 5));
+
+        // A new path, one step back, arrives while the walker is well along its last one.
+        foreach (MonoBehaviour walker in walkers)
+        {
+            Vector2 tile = WorldController.GetTilePosition(walker.transform.position);
+            walker.GetType().GetMethod("StartPathThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(walker, new object[] { tile - new Vector2(1, 0), tile, false, 200 });
+        }
+        Host.Frame(Program.FrameTime);
+        Assert.All(walkers, walker => Assert.True(walker.gameObject.GetComponent<Rigidbody2D>().velocity.x < 0));
+    }
+
+    [Fact]
     public void ButtonsLoadTheScenesWithTheirMusicAndExitQuits()
     {
         Program.Command("start");
