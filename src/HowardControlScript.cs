@@ -204,7 +204,7 @@ public class HowardControlScript : MonoBehaviour
         currentDisguise = PossibleDisguises[currDisguiseIndex];
 
         // Hat isn't switched during update, so manually do the animation Switch
-        hatAnimator.StartAnimation(currentDisguise + "Idle", true);
+        hatAnimator.StartAnimation(currentDisguise + animator.GetCurrentAnimation(), true);
 
         // A new disguise drops the state from Hunted to Spotted, but it never clears a state all
         // the way down.
