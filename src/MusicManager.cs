@@ -116,7 +116,7 @@ public class MusicManager : MonoBehaviour
         float v = volume.value;
         // During a crossfade the volumes are driven by Update, so only the stored master value
         // changes here and it is applied when the fade ends.
-        if (!inTransition) sources[currentSource].volume = currentEntry.Volume * v;
+        if (!inTransition && currentEntry != null) sources[currentSource].volume = currentEntry.Volume * v;
         MasterVolume = v;
     }
 
