@@ -117,7 +117,6 @@ public class HumanControlScript : MonoBehaviour
         }
 
         bool canSeeHoward = false;
-        Vector2 thisPos = WorldController.GetTilePosition(transform.position);
         Vector2 howPos = WorldController.GetTilePosition(howardControlScript.transform.position);
 
         // The ray starts at the human's exact position, the point its direction is aimed from.

@@ -33,7 +33,6 @@ public class PoliceControlScript : MonoBehaviour {
       Destroy (gameObject);
     }
     bool canSeeHoward = false;
-    Vector2 copTile = WorldController.GetTilePosition (transform.position);
     Vector2 target = WorldController.GetTilePosition (howardControlScript.transform.position);
     // The ray starts at the cop's exact position and aims along the exact cop-to-alien offset.
     RaycastHit2D hit = Physics2D.Raycast (new Vector2 (transform.position.x, transform.position.y), (new Vector2(howardControlScript.transform.position.x, howardControlScript.transform.position.y) - new Vector2(transform.position.x, transform.position.y)).normalized, viewDist);
