@@ -88,7 +88,7 @@ public class HowardControlScript : MonoBehaviour
         // Sets the sprite animator on the hat sprite
         hatAnimator = Hat.GetComponent<SpriteAnimator>();
         // Changes the disguise to a starting value
-        ChangeDisquise();
+        ChangeDisguise();
 
         // If not set, gives a reminder to the howard ship reference
         if (howardShip == null)
@@ -184,7 +184,7 @@ public class HowardControlScript : MonoBehaviour
             // This throws if howardShip was never assigned.
             if ((howardShip.position - transform.position).sqrMagnitude < 3 * 3)
             {
-                ChangeDisquise();
+                ChangeDisguise();
             }
         }
     }
@@ -193,7 +193,7 @@ public class HowardControlScript : MonoBehaviour
     /// Changes Howard's disguise to the next in the PossibleDisguises list,
     /// then if Howard was being hunted it puts everyone into a spotted state
     /// </summary>
-    void ChangeDisquise()
+    void ChangeDisguise()
     {
         // Change the index and bounds-check it
         currDisguiseIndex++;
