@@ -279,13 +279,13 @@ public class HumanControlScript : MonoBehaviour
     /// Only one search can be in flight per human, and each request runs on a new background thread
     /// so the flood fill does not stall the frame.
     /// </summary>
-    private void RequestPath(Vector2 start, Vector2 dest, bool ignorePreference = false, int maxLoops = 200)
+    private void RequestPath(Vector2 dest, Vector2 start, bool ignorePreference = false, int maxLoops = 200)
     {
         if (pathRequested) return;
 
         System.Threading.ThreadStart threadStart = delegate
         {
-            StartPathThread(start, dest, ignorePreference, maxLoops);
+            StartPathThread(dest, start, ignorePreference, maxLoops);
         };
         System.Threading.Thread thread = new System.Threading.Thread(threadStart);
         pathRequested = true;
@@ -296,11 +296,11 @@ public class HumanControlScript : MonoBehaviour
     /// This runs off the main thread, and the result waits in requestedPath until Update takes it
     /// up.
     /// </summary>
-    private void StartPathThread(Vector2 start, Vector2 dest, bool ignorePreference, int maxLoops)
+    private void StartPathThread(Vector2 dest, Vector2 start, bool ignorePreference, int maxLoops)
     {
         // The arguments stay in GetPathTo's order, destination first, so the returned steps run
         // from this human's tile toward the target.
-        requestedPath = Pathfinding.GetPathTo(start, dest, ignorePreference, maxLoops);
+        requestedPath = Pathfinding.GetPathTo(dest, start, ignorePreference, maxLoops);
         pathReady = true;
     }
 

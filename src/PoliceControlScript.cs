@@ -150,12 +150,12 @@ public class PoliceControlScript : MonoBehaviour {
   /// Pathfinding runs on a background thread. Only one request per cop is in flight, and the result
   /// waits in requestedPath until Update takes it up.
   /// </summary>
-  private void RequestPath(Vector2 start, Vector2 dest, bool ignorePreference = false, int maxLoops = 200) {
+  private void RequestPath(Vector2 dest, Vector2 start, bool ignorePreference = false, int maxLoops = 200) {
     if (pathRequested) {
       return;
     }
     System.Threading.ThreadStart threadStart = delegate {
-      StartPathThread (start, dest, ignorePreference, maxLoops);
+      StartPathThread (dest, start, ignorePreference, maxLoops);
     };
     System.Threading.Thread thread = new System.Threading.Thread (threadStart);
     // Set before the thread starts so a second call in the same frame returns early.
@@ -163,9 +163,9 @@ public class PoliceControlScript : MonoBehaviour {
     thread.Start ();
   }
 
-  void StartPathThread(Vector2 start, Vector2 dest, bool ignorePreference, int maxLoops) {
+  void StartPathThread(Vector2 dest, Vector2 start, bool ignorePreference, int maxLoops) {
     // Written from the worker thread; Update takes it up once pathReady is set.
-    requestedPath = Pathfinding.GetPathTo (start, dest, ignorePreference, maxLoops);
+    requestedPath = Pathfinding.GetPathTo (dest, start, ignorePreference, maxLoops);
     pathReady = true;
   }
 
