@@ -115,10 +115,7 @@ public static class Pathfinding
                 Grid[i, j] = float.MaxValue;
 
         // Initializing values used in loop below
-        int count = 0; // used to avoid loop
         int gridx = 0, gridy = 0; // represent coordinates of current position in grid
-        int loops = 0; // used to start over if prefered path is fails so it can create a shorter path without assuming high cost paths
-        int penalties = 0; // This adjusts the loop max if there's a necessary but costly road
 
         // Set distance at destination to zero and add to list
         List<Vector2> list = new List<Vector2>();
@@ -155,10 +152,8 @@ public static class Pathfinding
         // Reset these values so we can walk from Start back to end.
         gridx = startx;
         gridy = starty;
-        loopMax += penalties;
-        int i1 = 0;
 
-        for (i1 = 0; i1 < loopMax; i1++)
+        for (int i = 0; i < loopMax; i++)
         {
             int newx = gridx, newy = gridy;
             float min = Grid[gridx, gridy];
