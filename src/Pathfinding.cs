@@ -69,7 +69,7 @@ public static class Pathfinding
     /// <summary>
     /// This finds walkable four-way neighbours within the grid and is used for the flood fill.
     /// </summary>
-    private static List<Vector2> GetMyNeighbors(Vector2 pos)
+    private static List<Vector2> GetWalkableNeighbors(Vector2 pos)
     {
         List<Vector2> list = new List<Vector2>();
 
@@ -131,7 +131,7 @@ public static class Pathfinding
             list.RemoveAt(0);
 
             // Getting this node's neighbors
-            List<Vector2> neighbors = GetMyNeighbors(current);
+            List<Vector2> neighbors = GetWalkableNeighbors(current);
 
             // Updating the grid values around this node
             foreach (Vector2 n in neighbors)
