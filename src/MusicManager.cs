@@ -85,7 +85,7 @@ public class MusicManager : MonoBehaviour
         }
 
         // Adding audio sources to our GameObject to play music.
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < sources.Length; i++)
         {
             // Two looping sources let one song fade out while the other fades in.
             sources[i] = gameObject.AddComponent<AudioSource>();
