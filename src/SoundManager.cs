@@ -44,8 +44,7 @@ public class SoundManager : MonoBehaviour {
   }
 
   public void SetVolume(Slider volume) {
-    float vol = volume.value;
-    MasterVolume = vol;
+    MasterVolume = volume.value;
   }
 
   // Update is called once per frame

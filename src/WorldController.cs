@@ -133,8 +133,7 @@ public class WorldController : MonoBehaviour {
 
 	public static Vector2 GetTilePosition(Vector3 v) {
 		// Rounds to the nearest whole unit, so tile centres lie on integer coordinates.
-		Vector2 pos = new Vector2 (Mathf.Round (v.x), Mathf.Round(v.y));
-		return pos;
+		return new Vector2 (Mathf.Round (v.x), Mathf.Round(v.y));
 	}
 
 	public static void TriggerGameOverScreen() {
